@@ -2,6 +2,10 @@ using UnityEngine;
 
 public partial class CameraController : MonoBehaviour
 {
+    private GameObject player;
+    private Vector3 originalPosition;
+    private Vector3 offset;
+
     /// <summary>
     /// Only the Z of this starting position is reused, as the camera depth kept by AttachToPlayer.
     /// </summary>

@@ -15,6 +15,7 @@ public class CustomNetworkManager : NetworkManager
     public string shardCount;
     public string ripperCount;
     public string spectatingText;
+    public GameObject[] playerPrefabs;
     private string errorMessage = "";
     private const short VersionCheckMsgId = 1000;
     private const short ShipSelectionMsgId = 1001;

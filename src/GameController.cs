@@ -17,6 +17,19 @@ public partial class GameController : NetworkBehaviour
     public float respawnDelay;
     public float pickupRespawnDelay;
 
+    public GameObject explosion;
+    public GameObject playerExplosion;
+    public GameObject ball;
+    public GameObject mirvPickup;
+    public GameObject repulserPickup;
+    public GameObject shardPickup;
+    public GameObject ripperPickup;
+
+    private GameObject leftBoundary;
+    private GameObject rightBoundary;
+    private GameObject topBoundary;
+    private GameObject bottomBoundary;
+
     private void Update()
     {
         if (spectatorPlayerControllerLocal != null)
@@ -113,6 +126,11 @@ public partial class GameController : NetworkBehaviour
         {
             Debug.LogError("One or more boundary objects not found! Camera clamping may fail.");
         }
+    }
+
+    public void CallRpcCreateExplosion(Vector3 position, Quaternion rotation)
+    {
+        RpcCreateExplosion(position, rotation);
     }
 
     [ClientRpc]

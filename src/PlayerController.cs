@@ -1,0 +1,266 @@
+using UnityEngine;
+using UnityEngine.Networking;
+
+/// <summary>
+/// A ship. The server owns the synced values; their hooks copy them into this client's fields.
+/// </summary>
+public class PlayerController : NetworkBehaviour
+{
+    [SyncVar(hook = "OnTeamColorChanged")]
+    public string teamColorServer = "";
+    [SyncVar(hook = "OnPlayerNameChanged")]
+    public string playerNameServer = "";
+    [SyncVar(hook = "OnHasBallChanged")]
+    public bool hasBallServer;
+    [SyncVar]
+    public int health = 100;
+    [SyncVar]
+    public int repulserAmmo;
+    [SyncVar]
+    public int mirvAmmo;
+    [SyncVar]
+    public int shardAmmo;
+    [SyncVar]
+    public int ripperAmmo;
+
+    public string teamColor = "";
+    public string playerNameString = "";
+    public bool hasBall;
+    public bool respawnPending;
+    public int fullHealth = 100;
+
+    public GameObject cosmeticBall;
+    public GameObject mirvPayload;
+    public GameObject shardPayload;
+    public int mirvPayloadCount = 5;
+    public float mirvSpreadAngle = 60f;
+
+    private GameObject cosmeticBallInstance;
+
+    private void LateUpdate()
+    {
+        if (cosmeticBallInstance != null)
+        {
+            cosmeticBallInstance.transform.position = transform.position;
+        }
+    }
+
+    private void OnDestroy()
+    {
+        DestroyCosmeticBall();
+    }
+
+    public GameState GetGameState()
+    {
+        return FindObjectOfType<GameState>();
+    }
+
+    public GameController GetGameController()
+    {
+        return FindObjectOfType<GameController>();
+    }
+
+    private void OnTeamColorChanged(string newTeamColor)
+    {
+        teamColor = newTeamColor;
+    }
+
+    private void OnPlayerNameChanged(string newPlayerName)
+    {
+        playerNameString = newPlayerName;
+    }
+
+    private void OnHasBallChanged(bool newHasBall)
+    {
+        hasBall = newHasBall;
+        if (!hasBall)
+        {
+            DestroyCosmeticBall();
+        }
+        else if (cosmeticBallInstance == null)
+        {
+            cosmeticBallInstance = Instantiate(cosmeticBall, transform.position, transform.rotation);
+        }
+    }
+
+    public void DestroyCosmeticBall()
+    {
+        if (cosmeticBallInstance != null)
+        {
+            Destroy(cosmeticBallInstance);
+        }
+        cosmeticBallInstance = null;
+    }
+
+    /// <summary>
+    /// For a player that was there before this client joined: the synced values it missed.
+    /// </summary>
+    public void InitialSyncRemotePlayer()
+    {
+        playerNameString = playerNameServer;
+        teamColor = teamColorServer;
+        OnHasBallChanged(hasBallServer);
+    }
+
+    public void CallCmdSetReady(bool isReady)
+    {
+        CmdSetReady(isReady);
+    }
+
+    [Command]
+    public void CmdSetReady(bool isReady)
+    {
+        GetGameState().SetReady(connectionToClient.connectionId, isReady, teamColorServer);
+    }
+
+    public void CallCmdChangeTeams(string newTeamColor)
+    {
+        CmdChangeTeams(newTeamColor);
+    }
+
+    [Command]
+    public void CmdChangeTeams(string newTeamColor)
+    {
+        teamColorServer = newTeamColor;
+    }
+
+    [Command]
+    public void CmdEnterSpectatorMode(GameObject player)
+    {
+        player.GetComponent<PlayerController>().checkDropBallServer();
+        GetGameController().RpcBroadcastEnterSpectatorMode(player);
+    }
+
+    public void CallCmdExitSpectatorMode(GameObject player)
+    {
+        CmdExitSpectatorMode(player);
+    }
+
+    [Command]
+    public void CmdExitSpectatorMode(GameObject player)
+    {
+        GameController gameController = GetGameController();
+        gameController.RpcBroadcastExitSpectatorMode(player, gameController.GetRandomSpawnPointForPlayerServer(player));
+    }
+
+    /// <summary>
+    /// This client's copy of the health.
+    /// </summary>
+    public void ResetPlayer()
+    {
+        health = fullHealth;
+    }
+
+    public void CallCmdResetPlayer(GameObject player)
+    {
+        CmdResetPlayer(player);
+    }
+
+    [Command]
+    public void CmdResetPlayer(GameObject player)
+    {
+        PlayerController playerController = player.GetComponent<PlayerController>();
+        playerController.health = playerController.fullHealth;
+    }
+
+    /// <summary>
+    /// Server only. A ship at 0 or below waits to respawn and takes no more damage, so it explodes
+    /// once.
+    /// </summary>
+    public void TakeDamage(int damage)
+    {
+        if (health <= 0)
+        {
+            return;
+        }
+        health -= damage;
+        if (health <= 0)
+        {
+            checkDropBallServer();
+            GameController gameController = GetGameController();
+            gameController.RpcCreatePlayerExplosion(transform.position, transform.rotation, gameObject, gameController.GetRandomSpawnPointForPlayerServer(gameObject));
+        }
+    }
+
+    public void CallRpcKnockBackPlayer(Vector2 force)
+    {
+        RpcKnockBackPlayer(force);
+    }
+
+    /// <summary>
+    /// The owner moves its own ship, so only its client takes the push.
+    /// </summary>
+    [ClientRpc]
+    public void RpcKnockBackPlayer(Vector2 force)
+    {
+        if (isLocalPlayer)
+        {
+            GetComponent<Rigidbody2D>().AddForce(force, ForceMode2D.Impulse);
+        }
+    }
+
+    /// <summary>
+    /// Server only: the Ball, or one more ammo of the weapon whose pickup this is.
+    /// </summary>
+    public void PickUp(GameObject pickup)
+    {
+        switch (pickup.tag)
+        {
+            case "Ball": hasBallServer = true; break;
+            case "RepulserPickup": repulserAmmo++; break;
+            case "MirvPickup": mirvAmmo++; break;
+            case "ShardPickup": shardAmmo++; break;
+            case "RipperPickup": ripperAmmo++; break;
+        }
+    }
+
+    /// <summary>
+    /// Server only. A ship that holds the ball lets go of it where it is.
+    /// </summary>
+    public void checkDropBallServer()
+    {
+        ReleaseBallServer(transform.position, Vector2.zero);
+    }
+
+    private void ReleaseBallServer(Vector3 position, Vector2 velocity)
+    {
+        if (!hasBallServer)
+        {
+            return;
+        }
+        hasBallServer = false;
+        GameObject ball = Instantiate(GetGameController().ball, position, Quaternion.identity);
+        ball.GetComponent<Rigidbody2D>().velocity = velocity;
+        NetworkServer.Spawn(ball);
+    }
+
+    public void CallRpcCreateMirvPayloads(Vector3 position, Quaternion rotation, Vector2 velocity)
+    {
+        RpcCreateMirvPayloads(position, rotation, velocity);
+    }
+
+    /// <summary>
+    /// The payloads fan out evenly across mirvSpreadAngle degrees, centred on the MIRV's velocity.
+    /// </summary>
+    [ClientRpc]
+    public void RpcCreateMirvPayloads(Vector3 position, Quaternion rotation, Vector2 velocity)
+    {
+        for (int i = 0; i < mirvPayloadCount; i++)
+        {
+            Quaternion turn = Quaternion.Euler(0f, 0f, mirvSpreadAngle * ((float)i / (mirvPayloadCount - 1) - 0.5f));
+            GameObject payload = Instantiate(mirvPayload, position, turn * rotation);
+            payload.GetComponent<Rigidbody2D>().velocity = turn * velocity;
+        }
+    }
+
+    public void CallRpcCreateShardPayload(Vector3 position, Quaternion rotation)
+    {
+        RpcCreateShardPayload(position, rotation);
+    }
+
+    [ClientRpc]
+    public void RpcCreateShardPayload(Vector3 position, Quaternion rotation)
+    {
+        Instantiate(shardPayload, position, rotation);
+    }
+}
