@@ -21,7 +21,17 @@ public class CustomNetworkManagerHUD : MonoBehaviour
 
     void Start()
     {
+#if UNITY_SERVER
+        // The dedicated server starts at once on the scene and port of the command line; -1 means
+        // no port was given.
+        if (CommandLineHandler.GetTargetPort() != -1)
+        {
+            manager.networkPort = CommandLineHandler.GetTargetPort();
+        }
+        manager.StartServerOnScene(CommandLineHandler.GetTargetScene());
+#else
         Debug.Log("Not a UNITY_SERVER build. Normal HUD operation with UI buttons.");
+#endif
     }
 
     void Update()
