@@ -14,6 +14,19 @@ public abstract class GameTest
 
     protected static PlayerController[] Players() =>
         Engine.Objects.Select(g => g.GetComponent<PlayerController>()).Where(p => p != null).ToArray();
+
+    protected static string Text(string name) => GameObject.Find(name).GetComponent<UnityEngine.UI.Text>().text;
+
+    protected static bool Shown(string name) => GameObject.Find(name) != null;
+
+    /// <summary>Hosts FractureBall; this machine and one joining machine a team pick each, all ready.</summary>
+    protected static void Lobby(params string[] teams)
+    {
+        Type("click Host FractureBall");
+        for (int i = 1; i < teams.Length; i++) Type($"join Player{i} 0");
+        Type("wait 0.1", "click JoinBlueButton", "click ReadyButton");
+        for (int i = 1; i < teams.Length; i++) Type($"as {i} team {teams[i]}", $"as {i} ready");
+    }
 }
 
 public class PriorityQueueTests
