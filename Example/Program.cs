@@ -86,7 +86,7 @@ public static class Program
                     manager.selectedShipIndex = int.Parse(args[1]);
                     manager.StartClient();
                 });
-                Engine.Frame();
+                Frames(2 * Time.deltaTime);
                 return "machine " + machine.id + "\n";
             case "as":
                 string output = "";

@@ -50,6 +50,27 @@ public class PlayerController : NetworkBehaviour
         DestroyCosmeticBall();
     }
 
+    /// <summary>
+    /// The new player's client copies the state of the players that were there before it.
+    /// </summary>
+    public override void OnStartServer()
+    {
+        base.OnStartServer();
+        GetGameController().TargetSyncExistingPlayersForNewPlayer(connectionToClient);
+    }
+
+    public override void OnStartLocalPlayer()
+    {
+        base.OnStartLocalPlayer();
+        CmdSetPlayerName(CustomNetworkManager.instance.playerName);
+    }
+
+    [Command]
+    public void CmdSetPlayerName(string newPlayerName)
+    {
+        playerNameServer = newPlayerName;
+    }
+
     public GameState GetGameState()
     {
         return FindObjectOfType<GameState>();
