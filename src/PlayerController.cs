@@ -29,6 +29,11 @@ public class PlayerController : NetworkBehaviour
     public bool respawnPending;
     public int fullHealth = 100;
 
+    public float thrust = 10f;
+    public float turnSpeed = 180f;
+    public float throwSpeed = 8f;
+    public float releaseDistance = 1f;
+
     public GameObject cosmeticBall;
     public GameObject mirvPayload;
     public GameObject shardPayload;
@@ -36,6 +41,28 @@ public class PlayerController : NetworkBehaviour
     public float mirvSpreadAngle = 60f;
 
     private GameObject cosmeticBallInstance;
+
+    /// <summary>
+    /// This machine's ship flies by its keys, throws the ball with Space, and shows its ammo in the
+    /// menu's in-game panel.
+    /// </summary>
+    private void Update()
+    {
+        if (!isLocalPlayer)
+        {
+            return;
+        }
+        Rigidbody2D rb = GetComponent<Rigidbody2D>();
+        if (Input.GetKey(KeyCode.UpArrow)) rb.AddForce(transform.up * thrust);
+        if (Input.GetKey(KeyCode.LeftArrow)) rb.rotation += turnSpeed * Time.deltaTime;
+        if (Input.GetKey(KeyCode.RightArrow)) rb.rotation -= turnSpeed * Time.deltaTime;
+        if (Input.GetKeyDown(KeyCode.Space) && hasBall) CmdThrowBall();
+
+        CustomNetworkManager.instance.repulserCount = repulserAmmo.ToString();
+        CustomNetworkManager.instance.mirvCount = mirvAmmo.ToString();
+        CustomNetworkManager.instance.shardCount = shardAmmo.ToString();
+        CustomNetworkManager.instance.ripperCount = ripperAmmo.ToString();
+    }
 
     private void LateUpdate()
     {
@@ -63,6 +90,7 @@ public class PlayerController : NetworkBehaviour
     {
         base.OnStartLocalPlayer();
         CmdSetPlayerName(CustomNetworkManager.instance.playerName);
+        FindObjectOfType<CameraController>().AttachToPlayer(gameObject);
     }
 
     [Command]
@@ -241,6 +269,15 @@ public class PlayerController : NetworkBehaviour
     public void checkDropBallServer()
     {
         ReleaseBallServer(transform.position, Vector2.zero);
+    }
+
+    /// <summary>
+    /// The server lets go of the ball just ahead of the ship, moving along its facing.
+    /// </summary>
+    [Command]
+    public void CmdThrowBall()
+    {
+        ReleaseBallServer(transform.position + transform.up * releaseDistance, transform.up * throwSpeed);
     }
 
     private void ReleaseBallServer(Vector3 position, Vector2 velocity)
