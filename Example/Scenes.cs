@@ -64,6 +64,16 @@ public static class Scenes
         return payload;
     }
 
+    /// <summary>A projectile that a ship fires: it ignores its shooter for a while (0: for good).</summary>
+    private static GameObject Projectile(string name, float ignoreShooter, float lifetime, params Type[] parts)
+    {
+        GameObject projectile = Make(name, 0f, 0f, "Untagged", true, typeof(NetworkIdentity), typeof(Rigidbody2D), typeof(Collider2D), typeof(IgnoreCollisionWithSpawner), typeof(DestroyByTime));
+        foreach (Type part in parts) projectile.AddComponent(part);
+        projectile.GetComponent<IgnoreCollisionWithSpawner>().duration = ignoreShooter;
+        projectile.GetComponent<DestroyByTime>().lifetime = lifetime;
+        return projectile;
+    }
+
     private static GameObject Ship(int number)
     {
         GameObject ship = Make("Ship" + number, 0f, 0f, "Player", true, typeof(NetworkIdentity), typeof(Rigidbody2D), typeof(Collider2D), typeof(PlayerController));
@@ -71,6 +81,19 @@ public static class Scenes
         player.cosmeticBall = GameObject.Prefab("CosmeticBall");
         player.mirvPayload = Payload("MirvPayload", 10, 2f);
         player.shardPayload = Payload("ShardPayload", 5, 1f);
+        player.weaponProjectiles = new[]
+        {
+            Projectile("Repulser", 0f, 1.5f, typeof(FixedExpander)),
+            Projectile("Mirv", 0.5f, 5f, typeof(SpawnMirvPayload), typeof(DestroyByContactWithPlayer)),
+            Projectile("Shard", 0.5f, 5f, typeof(SpawnShardPayload), typeof(ReflectByContact), typeof(DestroyByContactWithPlayer)),
+            Projectile("Ripper", 0.5f, 3f, typeof(FixedRotator), typeof(DestroyByContactWithPlayer)),
+        };
+        player.weaponProjectiles[0].GetComponent<FixedExpander>().expansionSpeed = 2f;
+        player.weaponProjectiles[1].GetComponent<SpawnMirvPayload>().delay = 1f;
+        player.weaponProjectiles[1].GetComponent<DestroyByContactWithPlayer>().damage = 20;
+        player.weaponProjectiles[2].GetComponent<DestroyByContactWithPlayer>().damage = 15;
+        player.weaponProjectiles[3].GetComponent<DestroyByContactWithPlayer>().damage = 25;
+        player.weaponProjectiles[3].GetComponent<FixedRotator>().rotationSpeed = 720f;
         return ship;
     }
 
@@ -131,7 +154,7 @@ public static class Scenes
                 typeof(DestroyByContact)).GetComponent<DestroyByContact>();
             asteroid.impactRadius = 3f;
             asteroid.impactForce = 5f;
-            asteroid.damage = 40;
+            asteroid.damage = 25;
         }
     }
 

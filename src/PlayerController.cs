@@ -34,6 +34,12 @@ public class PlayerController : NetworkBehaviour
     public float throwSpeed = 8f;
     public float releaseDistance = 1f;
 
+    public float projectileSpeed = 10f;
+
+    /// <summary>
+    /// The Repulser, MIRV, Shard and Ripper projectiles, fired with the keys 1 to 4.
+    /// </summary>
+    public GameObject[] weaponProjectiles;
     public GameObject cosmeticBall;
     public GameObject mirvPayload;
     public GameObject shardPayload;
@@ -57,6 +63,10 @@ public class PlayerController : NetworkBehaviour
         if (Input.GetKey(KeyCode.LeftArrow)) rb.rotation += turnSpeed * Time.deltaTime;
         if (Input.GetKey(KeyCode.RightArrow)) rb.rotation -= turnSpeed * Time.deltaTime;
         if (Input.GetKeyDown(KeyCode.Space) && hasBall) CmdThrowBall();
+        for (int weapon = 0; weapon < weaponProjectiles.Length; weapon++)
+        {
+            if (Input.GetKeyDown(KeyCode.Alpha1 + weapon)) CmdFire(weapon);
+        }
 
         CustomNetworkManager.instance.repulserCount = repulserAmmo.ToString();
         CustomNetworkManager.instance.mirvCount = mirvAmmo.ToString();
@@ -278,6 +288,40 @@ public class PlayerController : NetworkBehaviour
     public void CmdThrowBall()
     {
         ReleaseBallServer(transform.position + transform.up * releaseDistance, transform.up * throwSpeed);
+    }
+
+    /// <summary>
+    /// With ammo of that weapon, one less: its projectile leaves just ahead of the ship, moving
+    /// along its facing, and knows which ship fired it.
+    /// </summary>
+    [Command]
+    public void CmdFire(int weapon)
+    {
+        if (Ammo(weapon) <= 0)
+        {
+            return;
+        }
+        Ammo(weapon)--;
+        GameObject projectile = Instantiate(weaponProjectiles[weapon], transform.position + transform.up * releaseDistance, transform.rotation);
+        projectile.GetComponent<Rigidbody2D>().velocity = transform.up * projectileSpeed;
+        IgnoreCollisionWithSpawner ignore = projectile.GetComponent<IgnoreCollisionWithSpawner>();
+        if (ignore != null) ignore.spawnedBy = netId;
+        SpawnMirvPayload mirv = projectile.GetComponent<SpawnMirvPayload>();
+        if (mirv != null) mirv.spawnedBy = netId;
+        SpawnShardPayload shard = projectile.GetComponent<SpawnShardPayload>();
+        if (shard != null) shard.spawnedBy = netId;
+        NetworkServer.Spawn(projectile);
+    }
+
+    private ref int Ammo(int weapon)
+    {
+        switch (weapon)
+        {
+            case 0: return ref repulserAmmo;
+            case 1: return ref mirvAmmo;
+            case 2: return ref shardAmmo;
+            default: return ref ripperAmmo;
+        }
     }
 
     private void ReleaseBallServer(Vector3 position, Vector2 velocity)
