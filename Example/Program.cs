@@ -128,7 +128,9 @@ public static class Program
     {
         if (GUI.drawn.Contains("[" + caption + "]"))
         {
+            // The button acts in the next pass; one more frame shows what it led to.
             GUI.Click(caption);
+            Engine.Frame();
         }
         else
         {
