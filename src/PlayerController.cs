@@ -33,7 +33,6 @@ public class PlayerController : NetworkBehaviour
     public float turnSpeed = 180f;
     public float throwSpeed = 8f;
     public float releaseDistance = 1f;
-
     public float projectileSpeed = 10f;
 
     /// <summary>
