@@ -58,7 +58,6 @@ public static class Program
         string rest = words.Length > 1 ? words[1].Trim() : "";
         string[] args = rest.Split(' ', StringSplitOptions.RemoveEmptyEntries);
         CustomNetworkManager manager = CustomNetworkManager.instance;
-        PlayerController mine = Engine.Objects.Select(g => g.GetComponent<PlayerController>()).FirstOrDefault(p => p != null && p.isLocalPlayer);
         switch (words[0])
         {
             case "click":
@@ -93,11 +92,11 @@ public static class Program
                 Machine.Act(Machine.all[int.Parse(args[0])], () => output = Run(rest.Substring(args[0].Length)));
                 return output;
             case "team":
-                mine?.CallCmdChangeTeams(rest);
+                Mine()?.CallCmdChangeTeams(rest);
                 break;
             case "ready":
             case "unready":
-                mine?.CallCmdSetReady(words[0] == "ready");
+                Mine()?.CallCmdSetReady(words[0] == "ready");
                 break;
             case "leave":
                 manager.StopClient();
@@ -110,6 +109,10 @@ public static class Program
         Engine.Frame();
         return "";
     }
+
+    /// <summary>The acting machine's ship, shown or hidden.</summary>
+    private static PlayerController Mine() =>
+        Engine.Objects.Select(g => g.GetComponent<PlayerController>()).FirstOrDefault(p => p != null && p.isLocalPlayer);
 
     private static void Frames(float seconds)
     {

@@ -1,6 +1,7 @@
 // The host's part of Unity: the build's scenes and prefabs, made in code as Unity would load
 // them from the project's assets. There is no art, so objects are plain.
 using System;
+using System.Linq;
 using UnityEngine;
 using UnityEngine.Networking;
 using UnityEngine.SceneManagement;
@@ -67,8 +68,8 @@ public static class Scenes
     /// <summary>A projectile that a ship fires: it ignores its shooter for a while (0: for good).</summary>
     private static GameObject Projectile(string name, float ignoreShooter, float lifetime, params Type[] parts)
     {
-        GameObject projectile = Make(name, 0f, 0f, "Untagged", true, typeof(NetworkIdentity), typeof(Rigidbody2D), typeof(Collider2D), typeof(IgnoreCollisionWithSpawner), typeof(DestroyByTime));
-        foreach (Type part in parts) projectile.AddComponent(part);
+        Type[] common = { typeof(NetworkIdentity), typeof(Rigidbody2D), typeof(Collider2D), typeof(IgnoreCollisionWithSpawner), typeof(DestroyByTime) };
+        GameObject projectile = Make(name, 0f, 0f, "Untagged", true, common.Concat(parts).ToArray());
         projectile.GetComponent<IgnoreCollisionWithSpawner>().duration = ignoreShooter;
         projectile.GetComponent<DestroyByTime>().lifetime = lifetime;
         return projectile;
