@@ -35,6 +35,15 @@ public class SpectatorTests : GameTest
     }
 
     [Fact]
+    public void LateJoinerSpectatesAfterAnotherMachineHasLeft()
+    {
+        Lobby("Blue", "Red", "Blue");
+        Type("wait 3.1", "as 2 leave", "join Eve 0", "as 3 team Blue", "as 3 ready");
+        Assert.False(Players().Single(p => p.playerNameString == "Eve").gameObject.activeSelf);
+        Assert.Equal("[Spectating]", Spectating);
+    }
+
+    [Fact]
     public void ArrowKeysScrollTheSpectatorWithinTheBoundaries()
     {
         PlayerController eve = LateJoiner();

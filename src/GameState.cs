@@ -73,7 +73,7 @@ public class GameState : NetworkBehaviour
         {
             // update spectactor count only
             RpcUpdateConnectionsCount(connectionsCount);
-            NetworkConnection connection = NetworkServer.connections.FirstOrDefault(c => c.connectionId == connectionId);
+            NetworkConnection connection = NetworkServer.connections.FirstOrDefault(c => c != null && c.connectionId == connectionId);
             if (connection != null)
             {
                 // Spectator mode is only requested for a connection that already owns a player

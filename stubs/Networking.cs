@@ -364,14 +364,20 @@ namespace UnityEngine.Networking
             OnStopClient();
             NetworkConnection conn = machine.client.connection;
             machine.client = null;
-            if (conn != null && NetworkServer.connections.Remove(conn.peer)) Machine.Act(Machine.local, () => OnServerDisconnect(conn.peer));
+            // As in Unity, a closed connection leaves a null slot at its id.
+            int slot = conn == null ? -1 : NetworkServer.connections.IndexOf(conn.peer);
+            if (slot >= 0)
+            {
+                NetworkServer.connections[slot] = null;
+                Machine.Act(Machine.local, () => OnServerDisconnect(conn.peer));
+            }
             if (machine == Machine.local && !NetworkServer.active) LoadOfflineScene();
         }
 
         public void StopServer()
         {
             if (!NetworkServer.active) return;
-            foreach (NetworkConnection conn in NetworkServer.connections.ToArray()) Machine.Act(conn.machine, StopClient);
+            foreach (NetworkConnection conn in NetworkServer.connections.Where(c => c != null).ToArray()) Machine.Act(conn.machine, StopClient);
             OnStopServer();
             NetworkServer.Shutdown();
             LoadOfflineScene();
