@@ -44,6 +44,14 @@ public class LobbyTests : GameTest
     }
 
     [Fact]
+    public void AReadyPlayerWhoLeavesIsNoLongerCounted()
+    {
+        Type("click Host FractureBall", "join Bob 0", "join Cy 0", "wait 0.1", "click JoinBlueButton", "click ReadyButton");
+        Type("as 1 team Red", "as 1 ready", "as 1 leave", "as 2 team Red", "as 2 ready");
+        Assert.Equal("Match starting soon...", Text("GameStateText"));
+    }
+
+    [Fact]
     public void ThreeAgainstOneIsTooImbalancedButTwoAgainstOneStarts()
     {
         Lobby("Blue", "Blue", "Blue", "Red");

@@ -13,7 +13,8 @@ public class GameState : NetworkBehaviour
     public enum Phase { Lobby, Match }
     public Phase gamePhase = Phase.Lobby;
     /// <summary>
-    /// Keyed by connection id and filled only on the server. Entries are kept until the match ends.
+    /// Keyed by connection id and filled only on the server. Entries are kept until the match ends,
+    /// but those of a connection that has left are dropped at the next SetReady.
     /// </summary>
     private Dictionary<int, bool> readyStatus = new Dictionary<int, bool>();
     private Dictionary<int, string> teamColorStatus = new Dictionary<int, string>();
@@ -48,6 +49,11 @@ public class GameState : NetworkBehaviour
             // An unready player's colour is cleared so that the player is not counted for either
             // team.
             teamColorStatus[connectionId] = isReady ? teamColor : "";
+            foreach (int id in readyStatus.Keys.Where(key => !NetworkServer.connections.Any(c => c != null && c.connectionId == key)).ToList())
+            {
+                readyStatus.Remove(id);
+                teamColorStatus.Remove(id);
+            }
 
             // update counts
             readyCount = 0;
