@@ -92,11 +92,11 @@ public static class Program
                 Machine.Act(Machine.all[int.Parse(args[0])], () => output = Run(rest.Substring(args[0].Length)));
                 return output;
             case "team":
-                Mine()?.CallCmdChangeTeams(rest);
+                Mine()?.CmdChangeTeams(rest);
                 break;
             case "ready":
             case "unready":
-                Mine()?.CallCmdSetReady(words[0] == "ready");
+                Mine()?.CmdSetReady(words[0] == "ready");
                 break;
             case "leave":
                 manager.StopClient();

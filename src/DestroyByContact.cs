@@ -25,7 +25,7 @@ public class DestroyByContact : NetworkBehaviour
                 GameController control = gameController.GetComponent<GameController>();
                 
                 // Display the explosion effect
-                control.CallRpcCreateExplosion(transform.position, transform.rotation);
+                control.RpcCreateExplosion(transform.position, transform.rotation);
 
                 // Apply the explosion's damage and force to players within its radius
                 control.ExplosionDamagePlayerServer(transform.position, impactRadius, impactForce, damage);

@@ -43,7 +43,7 @@ public partial class GameController : NetworkBehaviour
                     return;
                 }
 
-                spectatorPlayerControllerLocal.CallCmdExitSpectatorMode(spectatorPlayerControllerLocal.gameObject);
+                spectatorPlayerControllerLocal.CmdExitSpectatorMode(spectatorPlayerControllerLocal.gameObject);
                 // Clearing the local reference stops all further spectator input handling in
                 // Update.
                 spectatorPlayerControllerLocal = null;
@@ -129,11 +129,6 @@ public partial class GameController : NetworkBehaviour
         }
     }
 
-    public void CallRpcCreateExplosion(Vector3 position, Quaternion rotation)
-    {
-        RpcCreateExplosion(position, rotation);
-    }
-
     [ClientRpc]
     public void RpcCreateExplosion(Vector3 position, Quaternion rotation)
     {
@@ -159,7 +154,7 @@ public partial class GameController : NetworkBehaviour
                 // zero direction and so no knockback.
                 Vector2 direction = new Vector2(player.transform.position.x - position.x, player.transform.position.y - position.y).normalized;
                 Vector2 knockbackVector = direction * impactForce;
-                player.GetComponent<PlayerController>().CallRpcKnockBackPlayer(knockbackVector);
+                player.GetComponent<PlayerController>().RpcKnockBackPlayer(knockbackVector);
             }
         }
     }
@@ -220,7 +215,7 @@ public partial class GameController : NetworkBehaviour
             // client.
             if (pc.isLocalPlayer)
             {
-                pc.CallCmdResetPlayer(player);
+                pc.CmdResetPlayer(player);
             }
         }
     }

@@ -160,20 +160,10 @@ public class PlayerController : NetworkBehaviour
         OnHasBallChanged(hasBallServer);
     }
 
-    public void CallCmdSetReady(bool isReady)
-    {
-        CmdSetReady(isReady);
-    }
-
     [Command]
     public void CmdSetReady(bool isReady)
     {
         GetGameState().SetReady(connectionToClient.connectionId, isReady, teamColorServer);
-    }
-
-    public void CallCmdChangeTeams(string newTeamColor)
-    {
-        CmdChangeTeams(newTeamColor);
     }
 
     [Command]
@@ -189,11 +179,6 @@ public class PlayerController : NetworkBehaviour
         GetGameController().RpcBroadcastEnterSpectatorMode(player);
     }
 
-    public void CallCmdExitSpectatorMode(GameObject player)
-    {
-        CmdExitSpectatorMode(player);
-    }
-
     [Command]
     public void CmdExitSpectatorMode(GameObject player)
     {
@@ -207,11 +192,6 @@ public class PlayerController : NetworkBehaviour
     public void ResetPlayer()
     {
         health = fullHealth;
-    }
-
-    public void CallCmdResetPlayer(GameObject player)
-    {
-        CmdResetPlayer(player);
     }
 
     [Command]
@@ -238,11 +218,6 @@ public class PlayerController : NetworkBehaviour
             GameController gameController = GetGameController();
             gameController.RpcCreatePlayerExplosion(transform.position, transform.rotation, gameObject, gameController.GetRandomSpawnPointForPlayerServer(gameObject));
         }
-    }
-
-    public void CallRpcKnockBackPlayer(Vector2 force)
-    {
-        RpcKnockBackPlayer(force);
     }
 
     /// <summary>
@@ -335,11 +310,6 @@ public class PlayerController : NetworkBehaviour
         NetworkServer.Spawn(ball);
     }
 
-    public void CallRpcCreateMirvPayloads(Vector3 position, Quaternion rotation, Vector2 velocity)
-    {
-        RpcCreateMirvPayloads(position, rotation, velocity);
-    }
-
     /// <summary>
     /// The payloads fan out evenly across mirvSpreadAngle degrees, centred on the MIRV's velocity.
     /// </summary>
@@ -352,11 +322,6 @@ public class PlayerController : NetworkBehaviour
             GameObject payload = Instantiate(mirvPayload, position, turn * rotation);
             payload.GetComponent<Rigidbody2D>().velocity = turn * velocity;
         }
-    }
-
-    public void CallRpcCreateShardPayload(Vector3 position, Quaternion rotation)
-    {
-        RpcCreateShardPayload(position, rotation);
     }
 
     [ClientRpc]

@@ -20,7 +20,7 @@ public class SpawnMirvPayload : NetworkBehaviour {
 		var rb = gameObject.GetComponent<Rigidbody2D> ();
 		// Read before Destroy so the payloads inherit this projectile's position, rotation and
 		// velocity.
-		playerController.CallRpcCreateMirvPayloads (gameObject.transform.position, gameObject.transform.rotation, rb.velocity);
+		playerController.RpcCreateMirvPayloads (gameObject.transform.position, gameObject.transform.rotation, rb.velocity);
 		Destroy (gameObject);
 	}
 }

@@ -13,6 +13,6 @@ public class SpawnShardPayload : NetworkBehaviour {
 
 		var playerController = NetworkServer.FindLocalObject (spawnedBy).GetComponent<PlayerController> ();
 		var rb = gameObject.GetComponent<Rigidbody2D> ();
-		playerController.CallRpcCreateShardPayload (gameObject.transform.position, gameObject.transform.rotation);
+		playerController.RpcCreateShardPayload (gameObject.transform.position, gameObject.transform.rotation);
 	}
 }

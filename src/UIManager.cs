@@ -76,7 +76,7 @@ public class UIManager : MonoBehaviour
             if (!ready)
             {
                 ready = true;
-                localPlayer.CallCmdSetReady(true);
+                localPlayer.CmdSetReady(true);
                 readyButtonText.text = "Unready";
                 UpdateGameStateText("Lobby: Waiting for other players...");
 
@@ -87,7 +87,7 @@ public class UIManager : MonoBehaviour
             else
             {
                 ready = false;
-                localPlayer.CallCmdSetReady(false);
+                localPlayer.CmdSetReady(false);
                 readyButtonText.text = "Ready";
                 UpdateGameStateText("Lobby: Press Ready.");
 
@@ -105,7 +105,7 @@ public class UIManager : MonoBehaviour
         PlayerController localPlayer = GetLocalPlayer();
         if (localPlayer != null)
         {
-            localPlayer.CallCmdChangeTeams("Blue");
+            localPlayer.CmdChangeTeams("Blue");
             // Picking a team is what reveals the Ready button.
             readyButton.gameObject.SetActive(true);
             UpdateGameStateText("Lobby: Press Ready.");
@@ -117,7 +117,7 @@ public class UIManager : MonoBehaviour
         PlayerController localPlayer = GetLocalPlayer();
         if (localPlayer != null)
         {
-            localPlayer.CallCmdChangeTeams("Red");
+            localPlayer.CmdChangeTeams("Red");
             readyButton.gameObject.SetActive(true);
             UpdateGameStateText("Lobby: Press Ready.");
         }
