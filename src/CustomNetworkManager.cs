@@ -56,7 +56,7 @@ public class CustomNetworkManager : NetworkManager
     {
         VersionCheckMessage msg = netMsg.ReadMessage<VersionCheckMessage>();
         string clientVersion = msg.version;
-        string serverVersion = "0.2.4";
+        string serverVersion = GameVersion.VERSION;
         int connectionId = netMsg.conn.connectionId;
         Debug.Log($"Server received client version: {clientVersion}, server version: {serverVersion}");
         // The client string must match this one exactly, character for character.
@@ -108,11 +108,11 @@ public class CustomNetworkManager : NetworkManager
         base.OnClientConnect(conn);
         // This clears any rejection text left over from an earlier attempt.
         errorMessage = "";
-        var versionMessage = new VersionCheckMessage { version = "0.2.4" };
+        var versionMessage = new VersionCheckMessage { version = GameVersion.VERSION };
         // Both messages are sent on connect so the server can record them before it is asked to
         // add a player.
         conn.Send(VersionCheckMsgId, versionMessage);
-        Debug.Log("Client sent version: 0.2.4 to server");
+        Debug.Log($"Client sent version: {GameVersion.VERSION} to server");
         var shipSelectionMessage = new ShipSelectionMessage { shipSelection = selectedShipIndex };
         conn.Send(ShipSelectionMsgId, shipSelectionMessage);
         Debug.Log($"Client sent shipSelection: {selectedShipIndex} to server");
