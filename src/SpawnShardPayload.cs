@@ -12,7 +12,6 @@ public class SpawnShardPayload : NetworkBehaviour {
 			return;
 
 		var playerController = NetworkServer.FindLocalObject (spawnedBy).GetComponent<PlayerController> ();
-		var rb = gameObject.GetComponent<Rigidbody2D> ();
 		playerController.RpcCreateShardPayload (gameObject.transform.position, gameObject.transform.rotation);
 	}
 }
